@@ -70,6 +70,7 @@ public class FixedTests {
         Assert.Equal(new Fixed[] { 3, 2, 4 }, new[] { Fixed.Max(3, -1), Fixed.Max(1, -2, 2), Fixed.Max(4, 0, 2, -3) });
         Assert.Equal((Fixed)(-1), Fixed.Lerp(-2, 2, 0.25));
         Assert.Equal((Fixed)9, Fixed.Sqr(-3));
+        Assert.Equal(new Fixed[] { 1, -1, 0 }, new[] { Fixed.Sign(5), Fixed.Sign(-3), Fixed.Sign(0) });
         Assert.Equal(0.5, (double)Fixed.Sin(Fixed.PI / 6), 4);
         Assert.Equal(-1, (double)Fixed.Cos(Fixed.PI), 4);
     }

@@ -211,7 +211,7 @@ public struct Fixed : IEquatable<Fixed>, IComparable<Fixed>, IFormattable {
     }
 
     public static Fixed Sign(Fixed v) {
-        return new Fixed((long)Math.Sign(v.Raw));
+        return (Fixed)Math.Sign(v.Raw);
     }
 
     public static Fixed Abs(Fixed v) {
