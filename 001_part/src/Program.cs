@@ -7,7 +7,7 @@ internal static class Program
         TestLongMultiply();
         long ticks = DateTime.Now.Ticks;
         TestLongMultiply();
-        Console.WriteLine((DateTime.Now.Ticks - ticks) / 10000000.0);
+        Console.WriteLine((DateTime.Now.Ticks - ticks) / (double)TimeSpan.TicksPerSecond);
     }
 
     private static void TestLongMultiply(double d1, double d2)

@@ -14,10 +14,10 @@ public struct Fixed : IEquatable<Fixed>, IComparable<Fixed>, IFormattable {
     public const int FractionMask = (1 << FractionBits) - 1;
     public const int FractionRange = 1 << FractionBits;
 
-    public static readonly Fixed PI = (Fixed)3.141592653589793;
-    public static readonly Fixed E = (Fixed)2.718281828459045;
+    public static readonly Fixed PI = (Fixed)Math.PI;
+    public static readonly Fixed E = (Fixed)Math.E;
 
-    public const long MaxMultiplyResult = 2147483647L;
+    public const long MaxMultiplyResult = int.MaxValue;
     public const long MaxDividend = (1L << (63 - FractionBits)) - 1L;
 
     public readonly long Raw;

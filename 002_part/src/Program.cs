@@ -5,7 +5,7 @@ static class Program {
         TestLongMultiply();
         var t0 = DateTime.Now.Ticks;
         TestLongMultiply();
-        Console.WriteLine((DateTime.Now.Ticks - t0) / 1e7);
+        Console.WriteLine((DateTime.Now.Ticks - t0) / (double)TimeSpan.TicksPerSecond);
     }
 
     static void TestLongMultiply(double v1, double v2) {
