@@ -1,6 +1,5 @@
 using System;
 using System.Globalization;
-using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;
 using System.Text;
 
@@ -198,7 +197,7 @@ public struct Fixed : IEquatable<Fixed>, IComparable<Fixed>, IFormattable {
             else if (v.Raw == 0)
                 return (Fixed)0;
             else
-                return new Fixed((long)SqrtULong((ulong)(v.Raw << FractionBits)));
+                return new Fixed(SqrtULong((ulong)(v.Raw << FractionBits)));
         }
     }
 
