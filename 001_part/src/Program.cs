@@ -18,10 +18,10 @@ internal static class Program
         var d1f = (double)f1;
         var d2f = (double)f2;
         var d3f = d1f * d2f;
-        var d3c = Math.Abs((double)f3 - d3f);
-        if (d3c > (double)(Fixed)1024)
+        var error = Math.Abs((double)f3 - d3f);
+        if (error > (double)(Fixed)1024)
         {
-            Console.WriteLine($"TestMultiply: d1={d1f}, d2={d2f}, d1*d2={d3f}, f1={f1}, f2={f2}, f1*f2={f3}, error={d3c}, inverror={1 / d3c}");
+            Console.WriteLine($"TestMultiply: d1={d1f}, d2={d2f}, d1*d2={d3f}, f1={f1}, f2={f2}, f1*f2={f3}, error={error}, inverror={1 / error}");
         }
     }
 

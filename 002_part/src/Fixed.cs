@@ -157,8 +157,8 @@ public struct Fixed : IEquatable<Fixed>, IComparable<Fixed>, IFormattable {
 
     public static Fixed operator *(Fixed v1, Fixed v2) {
         double rawfloat = (double)v1.Raw * (double)v2.Raw;
-        long raw_ = v1.Raw * v2.Raw;
-        if (Math.Abs(rawfloat - raw_) > 1) {
+        long rawlong = v1.Raw * v2.Raw;
+        if (Math.Abs(rawfloat - rawlong) > 1) {
             throw new InvalidOperationException("xxx");
         }
         unchecked {
