@@ -33,7 +33,7 @@ public struct Fixed : IEquatable<Fixed>, IComparable<Fixed>, IFormattable {
 
     #endregion
 
-    #region Explicit
+    #region Conversions
 
     public static implicit operator Fixed(int v) {
         return new Fixed((long)v << FractionBits);
@@ -184,7 +184,7 @@ public struct Fixed : IEquatable<Fixed>, IComparable<Fixed>, IFormattable {
     
     #endregion
 
-    #region Properties
+    #region Math functions
 
     public static Fixed Sqr(Fixed v) {
         return v * v;
